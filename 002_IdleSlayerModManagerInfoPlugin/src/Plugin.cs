@@ -3,6 +3,9 @@ using System;
 using System.IO;
 using System.Text.Json;
 using System.Text.Json.Serialization;
+using IdleSlayerModManager.InfoPlugin;
+
+[assembly: MelonInfo(typeof(Plugin), MyPluginInfo.PLUGIN_NAME, MyPluginInfo.PLUGIN_VERSION, MyPluginInfo.PLUGIN_AUTHOR)]
 
 namespace IdleSlayerModManager.InfoPlugin
 {
@@ -37,7 +40,7 @@ namespace IdleSlayerModManager.InfoPlugin
             try
             {
                 var appData = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
-                var configPath = Path.Combine(appData, "IdleSlayerModManager", "app_config.cfg");
+                var configPath = Path.Combine(appData, "IdleSlayerModManager", "ImSMM", "config.json");
 
                 if (!File.Exists(configPath))
                     return false;

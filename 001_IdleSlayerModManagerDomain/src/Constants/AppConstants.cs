@@ -8,9 +8,10 @@ public static class AppConstants
     public static string BaseDirectory = "./ImSMM";
     public static string ModLoaderPath = Path.Combine(Directory.GetCurrentDirectory(), "ModLoader");
     public static string ModsPath = Path.Combine(Directory.GetCurrentDirectory(), BaseDirectory, "Mods");
-    public static string MelonLoaderPath = Path.Combine(Directory.GetCurrentDirectory(), "MelonLoader");
+    public static string MelonLoaderPath = Path.Combine(ModLoaderPath, "MelonLoader");
     public static string ModConfigPath = Path.Combine(Directory.GetCurrentDirectory(), BaseDirectory, "Config");
     public static string PipeName = "idlemodmanager";
+    public static string UpdateDataUrl = "https://news.example/ISMM-News/main/ismm-data.json";
     public static string ConfigPath = Path.Combine(Directory.GetCurrentDirectory(), BaseDirectory, "config.json");
 
     /// <summary>

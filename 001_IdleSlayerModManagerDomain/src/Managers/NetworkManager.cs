@@ -1,5 +1,6 @@
 using System.Net.Http;
 using System.Text.Json;
+using IdleSlayerModManager.Domain.Constants;
 using IdleSlayerModManager.Domain.Models;
 
 namespace IdleSlayerModManager.Domain.Managers;
@@ -18,7 +19,7 @@ public class NetworkManager
     using var client = new HttpClient();
     try
     {
-      var response = await client.GetStringAsync("https://news.example/ISMM-News/main/ismm-data.json");
+      var response = await client.GetStringAsync(AppConstants.UpdateDataUrl);
       var updateData = JsonSerializer.Deserialize<UpdateData>(response);
       if (updateData == null)
         return (false, null);
