@@ -63,7 +63,7 @@ public class FileManagerTests : DataFolderTest
         var oldManifest = CreateFile("ImSMM/Mods/Foo/manifest.json", "{}");
         var text = CreateFile("drop/notes.txt");
         CreateFile("zip/lib/Bar.dll");
-        CreateFile("zip/readme.md");
+        CreateFile("zip/manifest.json", """{ "name": "Bar" }""");
         var zip = Path.Combine(Root, "drop", "Bar.zip");
         ZipFile.CreateFromDirectory(Path.Combine(Root, "zip"), zip);
 
@@ -74,7 +74,7 @@ public class FileManagerTests : DataFolderTest
         Assert.True(File.Exists(Path.Combine(AppConstants.ModsPath, "Foo", "Foo.dll")));
         Assert.False(File.Exists(oldManifest));
         Assert.True(File.Exists(Path.Combine(AppConstants.ModsPath, "Bar", "lib", "Bar.dll")));
-        Assert.True(File.Exists(Path.Combine(AppConstants.ModsPath, "Bar", "readme.md")));
+        Assert.Equal("""{ "name": "Bar" }""", File.ReadAllText(Path.Combine(AppConstants.ModsPath, "Bar", "manifest.json")));
         Assert.Equal(["Bar", "Foo"], Directory.GetDirectories(AppConstants.ModsPath).Select(Path.GetFileName).Order());
     }
 

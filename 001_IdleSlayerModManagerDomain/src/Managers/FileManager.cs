@@ -451,17 +451,17 @@ public static class FileManager
                 return extractedMods;
 
             var allFiles = Directory.GetFiles(tempExtractDir, "*.*", SearchOption.AllDirectories);
+            var destinationManifestPath = Path.Combine(modDirectory, "manifest.json");
+
+            // If a manifest already exists, we can delete it. 
+            if (File.Exists(destinationManifestPath) && overwrite)
+                DeleteFile(destinationManifestPath);
 
             foreach (var file in allFiles)
             {
                 // Keeps the archive's internal layout under the mod folder.
                 var relativePath = Path.GetRelativePath(tempExtractDir, file);
                 var destinationPath = Path.Combine(modDirectory, relativePath);
-                var destinationManifestPath = Path.Combine(modDirectory, "manifest.json");
-
-                // If a manifest already exists, we can delete it. 
-                if (File.Exists(destinationManifestPath) && overwrite)
-                    DeleteFile(destinationManifestPath);
 
                 // Create subdirectories if needed
                 var destinationDir = Path.GetDirectoryName(destinationPath);
