@@ -111,13 +111,30 @@ public class FileManagerTests : DataFolderTest
     }
 
     [Fact]
-    public void ProcessOldModManagerFiles_MovesALooseDllIntoItsOwnFolder()
+    public void TransferOldMelonLoaderInstallation_WhenAModFailsToCopy_KeepsTheOldLayout()
+    {
+        var game = Path.Combine(Root, "game");
+        CreateFile("game/MelonLoader/MelonLoader.dll");
+        var old = CreateFile("game/Mods/Old.dll");
+        CreateFile("game/UserData/Old.cfg");
+
+        using (File.Open(old, FileMode.Open, FileAccess.Read, FileShare.None))
+            FileManager.TransferOldMelonLoaderInstallation(game);
+
+        Assert.True(File.Exists(old));
+    }
+
+    [Fact]
+    public void ProcessOldModManagerFiles_MovesALooseDllIntoItsOwnFolder_AndKeepsOneThatFailsToCopy()
     {
         var loose = CreateFile("ImSMM/Mods/Loose.dll");
+        var locked = CreateFile("ImSMM/Mods/Locked.dll");
 
-        FileManager.ProcessOldModManagerFiles();
+        using (File.Open(locked, FileMode.Open, FileAccess.Read, FileShare.None))
+            FileManager.ProcessOldModManagerFiles();
 
         Assert.False(File.Exists(loose));
         Assert.True(File.Exists(Path.Combine(AppConstants.ModsPath, "Loose", "Loose.dll")));
+        Assert.True(File.Exists(locked));
     }
 }

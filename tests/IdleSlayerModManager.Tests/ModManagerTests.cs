@@ -73,6 +73,10 @@ public class ModManagerTests : DataFolderTest
 
         Assert.True(File.Exists(Path.Combine(game, "version.dll")));
         Assert.Equal(["On.dll"], Directory.GetFiles(Path.GetDirectoryName(stale)!).Select(Path.GetFileName));
+
+        // A mod that fails to copy fails the deployment.
+        using (File.Open(Path.Combine(mods[0].ModPath, "On.dll"), FileMode.Open, FileAccess.Read, FileShare.None))
+            Assert.False(await new GameManager(config).PrepareAndLaunchGameAsync(mods, launchGame: false));
     }
 
     [Fact]

@@ -75,14 +75,15 @@ public static class FileManager
     }
     
     /// <summary>
-    /// Failures are logged or swallowed, never rethrown, so callers cannot tell whether the copy
-    /// happened.
+    /// Failures are logged or swallowed, never rethrown; false tells the caller that the copy
+    /// did not happen.
     /// </summary>
-    public static void CopyFile(string source, string destination, bool overwrite = false)
+    public static bool CopyFile(string source, string destination, bool overwrite = false)
     {
         try
         {
             File.Copy(source, destination, overwrite);
+            return true;
         }
         catch (UnauthorizedAccessException)
         {
@@ -92,6 +93,8 @@ public static class FileManager
         {
             Console.WriteLine($"Failed to copy file: {source}. Exception: {ex.Message}");
         }
+
+        return false;
     }
     
     public static void SaveFile(string path, string data)
@@ -215,6 +218,7 @@ public static class FileManager
         if (!Directory.Exists(modsDirectory)) return;
 
         var modFiles = Directory.GetFiles(modsDirectory, "*.dll", SearchOption.AllDirectories);
+        var transferred = true;
 
         if (modFiles.Length > 0)
         {
@@ -229,7 +233,7 @@ public static class FileManager
                     continue;
                 }
                 
-                ProcessModFile(modFile);
+                transferred &= ProcessModFile(modFile);
             }
         }
         
@@ -253,11 +257,12 @@ public static class FileManager
         {
             var fileName = Path.GetFileName(configFile);
             var newFilePath = Path.Combine(AppConstants.ModConfigPath, fileName);
-            CopyFile(configFile, newFilePath, true);
+            transferred &= CopyFile(configFile, newFilePath, true);
         }
 
-        // Runs only after configs were copied, so mod settings survive the cleanup.
-        DeleteOldMelonLoaderInstallation(gamePath);
+        // Runs only after every mod and config was copied, so neither is lost in the cleanup.
+        if (transferred)
+            DeleteOldMelonLoaderInstallation(gamePath);
     }
 
     public static void DeleteOldMelonLoaderInstallation(string gamePath)
@@ -402,10 +407,7 @@ public static class FileManager
                 DeleteFile(manifestPath);
 
             // Only overwrite if we are allowing it.
-            CopyFile(filePath, newFilePath, overwrite);
-            
-            // True even if CopyFile failed, because CopyFile swallows its errors.
-            return true;
+            return CopyFile(filePath, newFilePath, overwrite);
         }
         catch (Exception ex)
         {
@@ -468,7 +470,8 @@ public static class FileManager
                 if (!Directory.Exists(destinationDir))
                     Directory.CreateDirectory(destinationDir);
 
-                CopyFile(file, destinationPath, overwrite);
+                if (!CopyFile(file, destinationPath, overwrite))
+                    return extractedMods;
             }
 
             extractedMods.Add(modName);

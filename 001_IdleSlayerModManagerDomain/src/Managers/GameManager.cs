@@ -52,10 +52,11 @@ public class GameManager
                         return;
                     }
                     
-                    FileManager.CopyFile(entryDll, Path.Combine(_configManager.Current.GamePath, _configManager.Current.EntryDll), true);
+                    if (!FileManager.CopyFile(entryDll, Path.Combine(_configManager.Current.GamePath, _configManager.Current.EntryDll), true))
+                        throw new IOException($"Failed to deploy {entryDll}");
                     
-                    if (File.Exists(modInjector))
-                        FileManager.CopyFile(modInjector, Path.Combine(_configManager.Current.GamePath, "Unity-ModInjector.dll"), true);
+                    if (File.Exists(modInjector) && !FileManager.CopyFile(modInjector, Path.Combine(_configManager.Current.GamePath, "Unity-ModInjector.dll"), true))
+                        throw new IOException($"Failed to deploy {modInjector}");
 
                     var modDirectory = Path.Combine(AppConstants.ModLoaderPath, "Mods");
                     Directory.CreateDirectory(modDirectory);
@@ -109,12 +110,14 @@ public class GameManager
                     if (modFile == null) continue;
 
                     var destPath = Path.Combine(modDirectory, Path.GetFileName(modFile));
-                    FileManager.CopyFile(modFile, destPath, true);
+                    if (!FileManager.CopyFile(modFile, destPath, true))
+                        throw new IOException($"Failed to deploy {modFile}");
                 }
             }
             catch (Exception ex)
             {
                 Console.WriteLine(ex);
+                throw;
             }
         }
 

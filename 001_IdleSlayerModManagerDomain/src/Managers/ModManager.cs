@@ -14,6 +14,7 @@ public class ModManager
   private readonly ConfigManager _configManager;
   private readonly object _updateLock = new();
   private readonly SemaphoreSlim _populateSemaphore = new(1, 1);
+  private static bool _resolverAdded;
 
   public ModManager(ConfigManager configManager)
   {
@@ -54,13 +55,17 @@ public class ModManager
   {
     try
     {
-      // Set up resolver for MelonLoader dependencies
-      AppDomain.CurrentDomain.AssemblyResolve += (_, args) =>
+      // Set up resolver for MelonLoader dependencies, once per process
+      if (!_resolverAdded)
       {
-        var dependencyName = args.Name.Split(',')[0] + ".dll";
-        var dependencyPath = Path.Combine(AppConstants.ModLoaderPath, "MelonLoader", "net6", dependencyName);
-        return !File.Exists(dependencyPath) ? null : Assembly.Load(File.ReadAllBytes(dependencyPath));
-      };
+        _resolverAdded = true;
+        AppDomain.CurrentDomain.AssemblyResolve += (_, args) =>
+        {
+          var dependencyName = args.Name.Split(',')[0] + ".dll";
+          var dependencyPath = Path.Combine(AppConstants.ModLoaderPath, "MelonLoader", "net6", dependencyName);
+          return !File.Exists(dependencyPath) ? null : Assembly.Load(File.ReadAllBytes(dependencyPath));
+        };
+      }
 
       var assembly = Assembly.Load(File.ReadAllBytes(dllPath));
       // The attribute is matched by type name only, so no MelonLoader type has to be loaded here
