@@ -87,18 +87,18 @@ public static class ModImageGenerator
     }
 
     var initialBaseColor = new Color(255, 125, 95, 225);
-    var midpointStaticColor = new Color(255, 145, 41, 204);
+    var midpointBaseColor = new Color(255, 145, 41, 204);
     var endingBaseColor = new Color(255, 137, 51, 234);
 
     var initialColor = VaryColor(initialBaseColor, 15);
-    var midpointColor = VaryColor(midpointStaticColor, 10);
+    var midpointColor = VaryColor(midpointBaseColor, 10);
     var endingColor = VaryColor(endingBaseColor, 15);
 
     // Position variation for more dynamic gradients
     var midpoint = 0.3 + (random.NextDouble() - 0.5) * 0.1;
     var endpoint = 0.65 + (random.NextDouble() - 0.5) * 0.1;
 
-    var result = new LinearGradientBrush
+    return new LinearGradientBrush
     {
       StartPoint = new RelativePoint(startX, startY, RelativeUnit.Relative),
       EndPoint = new RelativePoint(endX, endY, RelativeUnit.Relative),
@@ -109,7 +109,5 @@ public static class ModImageGenerator
         new GradientStop(endingColor, endpoint)
       }
     };
-
-    return result;
   }
 }

@@ -14,29 +14,27 @@ public class GameListener
   /// </summary>
   public async Task StartListening()
   {
+    var wasRunning = false;
+    while (_shouldListen)
     {
-      var wasRunning = false;
-      while (_shouldListen)
+      // The game is found by process name, so any process called "Idle Slayer" counts as the
+      // game.
+      if (Process.GetProcessesByName("Idle Slayer").Length > 0)
       {
-        // The game is found by process name, so any process called "Idle Slayer" counts as the
-        // game.
-        if (Process.GetProcessesByName("Idle Slayer").Length > 0)
+        if (!wasRunning)
         {
-          if (!wasRunning)
-          {
-            OnStateChanged?.Invoke(this, WatcherState.Running);
-            wasRunning = true;
-          }
+          OnStateChanged?.Invoke(this, WatcherState.Running);
+          wasRunning = true;
         }
-        else if (wasRunning)
-        {
-          OnStateChanged?.Invoke(this, WatcherState.Stopped);
-          wasRunning = false;
-          await Task.Delay(1000);
-          OnStateChanged?.Invoke(this, WatcherState.Idle);
-        }
-        await Task.Delay(2000);
       }
+      else if (wasRunning)
+      {
+        OnStateChanged?.Invoke(this, WatcherState.Stopped);
+        wasRunning = false;
+        await Task.Delay(1000);
+        OnStateChanged?.Invoke(this, WatcherState.Idle);
+      }
+      await Task.Delay(2000);
     }
   }
 

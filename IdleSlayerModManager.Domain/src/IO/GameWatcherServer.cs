@@ -97,11 +97,9 @@ public class GameWatcherServer
       try
       {
         await using var existingPipe = new NamedPipeClientStream(".", PipeName, PipeDirection.InOut);
-        {
-          using var cts = new CancellationTokenSource(CleanupRetryDelay);
-          await existingPipe.ConnectAsync(cts.Token);
-          existingPipe.Close();
-        }
+        using var cts = new CancellationTokenSource(CleanupRetryDelay);
+        await existingPipe.ConnectAsync(cts.Token);
+        existingPipe.Close();
       }
       catch (TimeoutException)
       {

@@ -4,9 +4,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Reflection;
-using System.Resources;
 using IdleSlayerModManager.Domain.Constants;
-using Path = System.IO.Path;
 
 namespace IdleSlayerModManager.Domain.Managers;
 
@@ -292,9 +290,7 @@ public static class FileManager
 
         foreach (var modFile in modFiles)
         {
-            var extracted = ProcessModFile(modFile);
-
-            if (extracted)
+            if (ProcessModFile(modFile))
                 DeleteFile(modFile);
         }
     }

@@ -1,6 +1,5 @@
 using System.Collections.ObjectModel;
 using System.Text.Json;
-using System.IO.Compression;
 using Avalonia.Threading;
 using IdleSlayerModManager.Domain.Constants;
 using IdleSlayerModManager.Domain.Models;
@@ -76,15 +75,13 @@ public class ModManager
 
       // Extract the attribute parameters
       var name = melonInfo.ConstructorArguments.Count > 1 ? melonInfo.ConstructorArguments[1].Value?.ToString() ?? "" : "";
-      var manifest = new ModManifest
+      return new ModManifest
       {
         Name = name,
         Version = melonInfo.ConstructorArguments.Count > 2 ? melonInfo.ConstructorArguments[2].Value?.ToString() ?? "" : "",
         Author = melonInfo.ConstructorArguments.Count > 3 ? melonInfo.ConstructorArguments[3].Value?.ToString() ?? "" : "",
         Description = name.Contains("Anti Splash Screen") ? "This mod is not required when using the mod manager. We've disabled it by default." : ""
       };
-
-      return manifest;
     }
     catch (Exception ex)
     {

@@ -28,11 +28,10 @@ public class NetworkManager
       // update".
       var updateVersion = Version.Parse(_configManager.Current.BetaChannel ? updateData.LatestVersionBeta : updateData.LatestVersion);
       var currentVersion = Version.Parse(_configManager.Current.LastVersion);
-      var downloadUrl = updateData.DownloadUrl;
 
       // An update is reported only when the remote version is strictly newer than LastVersion. The
       // URL is returned whether or not an update was found.
-      return (updateVersion > currentVersion, downloadUrl);
+      return (updateVersion > currentVersion, updateData.DownloadUrl);
     }
     catch (Exception ex)
     {
